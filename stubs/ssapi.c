@@ -1,0 +1,281 @@
+/* Stand-in for ssapi.dll, the native device-management client library that SS_ApiEx
+ * (src/CSharp_Wrapper.cs) wraps. It is not that library: it routes messages between the
+ * connections of this one process and logs to stderr. No sockets, no server, no devices.
+ * Strings are UTF-16, as the wrapper marshals them. */
+#define _POSIX_C_SOURCE 200809L
+#include <errno.h>
+#include <pthread.h>
+#include <stdarg.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+
+#define E_SUCCESS 0u
+#define E_SSAPI_CONN_NOT_OPENED 0xC0E10027u
+#define E_SSAPI_NO_MORE_CONNECTION_ALLOWED 0xC0E1002Cu
+#define E_SSAPI_MISSING_REQUIRED_PARM 0xC0E1002Eu
+#define E_SSAPI_INVALID_EVENT 0xC0E1002Fu
+#define E_SSAPI_INVALID_PARM 0xC0E10032u
+#define MAX_CONNECTIONS 32
+
+typedef uint16_t wchar16;
+enum { EVENTS, GROUPS, ALIASES, PROXIES, LISTS };
+struct entry { wchar16 *name, *extra; struct entry *next; };   /* extra: a proxy's component */
+struct message { wchar16 *field[5]; struct message *next; };  /* device, component, id, action, data */
+struct connection {
+    int handle, callback;
+    uint32_t flags;
+    wchar16 *component;
+    struct entry *list[LISTS];
+    struct message *first, *last;
+};
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
+static struct connection connections[MAX_CONNECTIONS];
+static int last_handle;
+static const wchar16 LOCALHOST[] = {'l', 'o', 'c', 'a', 'l', 'h', 'o', 's', 't', 0};
+static const wchar16 NOTIFY[] = {'N', 'o', 't', 'i', 'f', 'y', 0};
+
+static size_t len16(const wchar16 *s) { size_t n = 0; while (s && s[n]) n++; return n; }
+static int empty16(const wchar16 *s) { return !s || !*s; }
+
+static int eq16(const wchar16 *a, const wchar16 *b)   /* null and empty are equal */
+{
+    for (; !empty16(a) && !empty16(b) && *a == *b; a++, b++) ;
+    return empty16(a) && empty16(b);
+}
+
+static void copy16(wchar16 *to, const wchar16 *from, size_t size)   /* at most size - 1 chars, then 0 */
+{
+    size_t i = 0;
+    for (; from && from[i] && i < size - 1; i++) to[i] = from[i];
+    to[i] = 0;
+}
+
+static wchar16 *dup16(const wchar16 *s)
+{
+    size_t n = len16(s) + 1;
+    wchar16 *d = malloc(n * sizeof *d);
+    copy16(d, s, n);
+    return d;
+}
+
+static size_t utf8_encode(char *out, const wchar16 *s)   /* returns the bytes; out may be NULL */
+{
+    size_t n = 0;
+    for (; s && *s; s++) {
+        uint32_t c = *s;
+        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (*++s - 0xDC00);
+        int k = c < 0x80 ? 1 : c < 0x800 ? 2 : c < 0x10000 ? 3 : 4;
+        if (out) {
+            for (int i = k - 1; i > 0; i--, c >>= 6) out[n + i] = (char)(0x80 | (c & 0x3F));
+            out[n] = (char)(k == 1 ? c : (0xFF00 >> k) | c);
+        }
+        n += k;
+    }
+    return n;
+}
+
+static char *utf8(const wchar16 *s)
+{
+    size_t n = utf8_encode(NULL, s);
+    char *out = malloc(n + 1);
+    utf8_encode(out, s);
+    out[n] = 0;
+    return out;
+}
+
+/* Writes a piece of a log line, with the lock held: %S a UTF-16 string, %s, %d and %x as printf. */
+static void log_line(const char *format, ...)
+{
+    va_list args;
+    va_start(args, format);
+    for (const char *p = format; *p; p++) {
+        if (*p != '%') { fputc(*p, stderr); continue; }
+        switch (*++p) {
+        case 'S': { char *s = utf8(va_arg(args, const wchar16 *)); fputs(s, stderr); free(s); break; }
+        case 's': fputs(va_arg(args, const char *), stderr); break;
+        case 'd': fprintf(stderr, "%d", va_arg(args, int)); break;
+        case 'x': fprintf(stderr, "%x", va_arg(args, unsigned)); break;
+        }
+    }
+    va_end(args);
+}
+
+static struct connection *find(int handle)
+{
+    for (int i = 0; handle > 0 && i < MAX_CONNECTIONS; i++)
+        if (connections[i].handle == handle) return &connections[i];
+    return NULL;
+}
+
+/* Every call takes the lock with enter and gives it back with leave. */
+static struct connection *enter(int handle) { pthread_mutex_lock(&lock); return find(handle); }
+static uint32_t leave(uint32_t rc) { pthread_mutex_unlock(&lock); return rc; }
+
+static int holds(const struct entry *list, const wchar16 *name)
+{
+    for (; list; list = list->next)
+        if (eq16(list->name, name)) return 1;
+    return 0;
+}
+
+static int removed(struct entry **list, const wchar16 *name, const wchar16 *extra)
+{
+    for (; *list; list = &(*list)->next)
+        if (eq16((*list)->name, name) && eq16((*list)->extra, extra)) {
+            struct entry *e = *list;
+            *list = e->next;
+            free(e->name);
+            free(e->extra);
+            free(e);
+            return 1;
+        }
+    return 0;
+}
+
+/* Adds name (and extra) to one of the connection's lists, or removes it from there. */
+static uint32_t edit(int handle, int list, const wchar16 *name, const wchar16 *extra, int adding)
+{
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    if (adding) {
+        struct entry *e = malloc(sizeof *e);
+        e->name = dup16(name);
+        e->extra = dup16(extra);
+        e->next = c->list[list];
+        c->list[list] = e;
+        return leave(E_SUCCESS);
+    }
+    if (removed(&c->list[list], name, extra)) return leave(E_SUCCESS);
+    return leave(list == EVENTS ? E_SSAPI_INVALID_EVENT : E_SSAPI_INVALID_PARM);
+}
+
+static void queue(struct connection *to, const wchar16 *device, const wchar16 *component,
+                  const wchar16 *id, const wchar16 *action, const wchar16 *data)
+{
+    if (!to->callback) return;
+    const wchar16 *field[5] = {device, component, id, action, data};
+    struct message *m = malloc(sizeof *m);
+    for (int i = 0; i < 5; i++) m->field[i] = dup16(field[i]);
+    m->next = NULL;
+    if (to->last) to->last->next = m; else to->first = m;
+    to->last = m;
+    pthread_cond_broadcast(&changed);
+}
+
+static void drop_first(struct connection *c)
+{
+    struct message *m = c->first;
+    if (!(c->first = m->next)) c->last = NULL;
+    for (int i = 0; i < 5; i++) free(m->field[i]);
+    free(m);
+}
+
+uint32_t SS_ConnectEX_CF(int *handle, const wchar16 *component, uint32_t timeout, const char *assets,
+                         int asset_count, int start_callback, uint32_t flags)
+{
+    (void)timeout;   /* there is no server to wait for */
+    *handle = 0;
+    if (empty16(component)) return E_SSAPI_MISSING_REQUIRED_PARM;
+    pthread_mutex_lock(&lock);
+    int i = 0;
+    while (i < MAX_CONNECTIONS && connections[i].handle) i++;
+    if (i == MAX_CONNECTIONS) return leave(E_SSAPI_NO_MORE_CONNECTION_ALLOWED);
+    struct connection *c = &connections[i];
+    c->handle = *handle = ++last_handle;
+    c->component = dup16(component);
+    c->callback = start_callback;
+    c->flags = flags;
+    log_line("ssapi: connect %S handle %d flags 0x%x callback %s assets", component, c->handle, flags,
+             start_callback ? "on" : "off");
+    for (int a = 0; a < asset_count; a++) {
+        const char *name = assets;
+        assets += strlen(assets) + 1;
+        log_line(" %s=%s", name, assets);
+        assets += strlen(assets) + 1;
+    }
+    log_line("\n");
+    return leave(E_SUCCESS);
+}
+
+uint32_t SS_Disconnect(int handle)
+{
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    free(c->component);
+    for (int i = 0; i < LISTS; i++)
+        while (c->list[i]) removed(&c->list[i], c->list[i]->name, c->list[i]->extra);
+    while (c->first) drop_first(c);
+    memset(c, 0, sizeof *c);
+    pthread_cond_broadcast(&changed);
+    return leave(E_SUCCESS);
+}
+
+int SS_IsConnected(int handle) { return (int)leave(enter(handle) != NULL); }
+
+uint32_t SS_WaitForData_CF(int handle, wchar16 *device, wchar16 *component, wchar16 *id,
+                           wchar16 *action, wchar16 *data)
+{
+    static const size_t size[5] = {25, 25, 25, 80, 32768};   /* the wrapper's buffers */
+    wchar16 *buffer[5] = {device, component, id, action, data};
+    struct connection *c = enter(handle);
+    while (c && !c->first) {
+        pthread_cond_wait(&changed, &lock);
+        c = find(handle);
+    }
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    for (int i = 0; i < 5; i++) copy16(buffer[i], c->first->field[i], size[i]);
+    drop_first(c);
+    return leave(E_SUCCESS);
+}
+
+uint32_t SS_RegisterEventW(int handle, const wchar16 *event) { return edit(handle, EVENTS, event, NULL, 1); }
+uint32_t SS_UnRegisterEventW(int handle, const wchar16 *event) { return edit(handle, EVENTS, event, NULL, 0); }
+
+uint32_t SS_SetEventW(int handle, const wchar16 *event, const wchar16 *message)
+{
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    for (int i = 0; i < MAX_CONNECTIONS; i++)
+        if (holds(connections[i].list[EVENTS], event))
+            queue(&connections[i], LOCALHOST, c->component, event, NOTIFY, message);
+    return leave(E_SUCCESS);
+}
+
+uint32_t SS_LogEventW(int handle, int severity, int number, const wchar16 *function, int line,
+                      int count, const wchar16 **args, const wchar16 **indicators, int system_rc)
+{
+    static const char *const SEVERITY[] = {"ERROR", "WARNING", "INFO", "DEBUG"};
+    (void)indicators;
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    if (severity < 1 || severity > 4) return leave(E_SSAPI_INVALID_PARM);
+    log_line("ssapi: log %S %s %d %S:%d rc %d", c->component, SEVERITY[severity - 1], number, function,
+             line, system_rc);
+    for (int i = 0; i < count; i++) log_line(" %S", args[i]);
+    log_line("\n");
+    return leave(E_SUCCESS);
+}
+
+uint32_t SS_SetVirtualRtWStateW(int handle, int state, const wchar16 *reason)
+{
+    static const char *const STATE[] = {"OFF", "ON", "BLINK"};
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    if (state < 0 || state > 2) return leave(E_SSAPI_INVALID_PARM);
+    log_line("ssapi: ready-to-work %S %s %S\n", c->component, STATE[state], reason);
+    return leave(E_SUCCESS);
+}
+
+uint32_t SS_Init(const uint8_t *key, int size)
+{
+    (void)key;
+    pthread_mutex_lock(&lock);
+    log_line("ssapi: init with a key of %d bytes\n", size);
+    return leave(E_SUCCESS);
+}
