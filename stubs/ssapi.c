@@ -1,7 +1,7 @@
 /* Stand-in for ssapi.dll, the native device-management client library that SS_ApiEx
  * (src/CSharp_Wrapper.cs) wraps. It is not that library: it routes messages between the
- * connections of this one process and logs to stderr. No sockets, no server, no devices.
- * Strings are UTF-16, as the wrapper marshals them. */
+ * connections of this one process (events, actions and their replies) and logs to stderr.
+ * No sockets, no server, no devices. Strings are UTF-16, as the wrapper marshals them. */
 #define _POSIX_C_SOURCE 200809L
 #include <errno.h>
 #include <pthread.h>
@@ -13,11 +13,16 @@
 #include <time.h>
 
 #define E_SUCCESS 0u
+#define E_SSAPI_SEND_REQ_FAILED 0xC0E10023u
+#define E_SSAPI_RCV_TIMEOUT 0xC0E10025u
+#define E_SSAPI_RCV_BUFFER_TOO_SMALL 0xC0E10026u
 #define E_SSAPI_CONN_NOT_OPENED 0xC0E10027u
 #define E_SSAPI_NO_MORE_CONNECTION_ALLOWED 0xC0E1002Cu
 #define E_SSAPI_MISSING_REQUIRED_PARM 0xC0E1002Eu
 #define E_SSAPI_INVALID_EVENT 0xC0E1002Fu
 #define E_SSAPI_INVALID_PARM 0xC0E10032u
+#define CONNECT_FLAG_NON_ROUTABLE 0x2u
+#define INDEFINITE_TIMEOUT 0xFFFFFFFFu
 #define MAX_CONNECTIONS 32
 
 typedef uint16_t wchar16;
@@ -31,11 +36,14 @@ struct connection {
     struct entry *list[LISTS];
     struct message *first, *last;
 };
+struct request { wchar16 id[16]; wchar16 *reply; struct request *next; };   /* awaits its reply */
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t changed = PTHREAD_COND_INITIALIZER;
 static struct connection connections[MAX_CONNECTIONS];
+static struct request *requests;
 static int last_handle;
+static unsigned last_id;
 static const wchar16 LOCALHOST[] = {'l', 'o', 'c', 'a', 'l', 'h', 'o', 's', 't', 0};
 static const wchar16 NOTIFY[] = {'N', 'o', 't', 'i', 'f', 'y', 0};
 
@@ -278,4 +286,78 @@ uint32_t SS_Init(const uint8_t *key, int size)
     pthread_mutex_lock(&lock);
     log_line("ssapi: init with a key of %d bytes\n", size);
     return leave(E_SUCCESS);
+}
+
+static int is_target(const struct connection *t, const wchar16 *device, const wchar16 *component)
+{
+    if (!t->handle || (t->flags & CONNECT_FLAG_NON_ROUTABLE)) return 0;
+    if (empty16(device) || eq16(device, LOCALHOST))
+        return eq16(t->component, component) || holds(t->list[ALIASES], component)
+            || holds(t->list[GROUPS], component);
+    for (const struct entry *p = t->list[PROXIES]; p; p = p->next)
+        if (eq16(p->name, device) && (empty16(p->extra) || eq16(p->extra, component))) return 1;
+    return 0;
+}
+
+/* With a message id, a reply to the request pending under it; else a request to every target. */
+uint32_t SS_DoActionW(int handle, const wchar16 *device, const wchar16 *action, const wchar16 *data,
+                      wchar16 *reply, int *size, const wchar16 *message_id, uint32_t timeout,
+                      const wchar16 *component)
+{
+    struct request r = {{0}, NULL, NULL}, **p;
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    if (empty16(action)) return leave(E_SSAPI_MISSING_REQUIRED_PARM);
+    if (!empty16(message_id)) {
+        for (p = &requests; *p && !eq16((*p)->id, message_id); p = &(*p)->next) ;
+        if (!*p) return leave(E_SSAPI_INVALID_PARM);
+        if (!(*p)->reply) (*p)->reply = dup16(data);
+        pthread_cond_broadcast(&changed);
+        return leave(E_SUCCESS);
+    }
+    char digits[16];
+    snprintf(digits, sizeof digits, "%u", ++last_id);
+    for (int i = 0; digits[i]; i++) r.id[i] = (wchar16)digits[i];
+    int targets = 0;
+    for (int i = 0; i < MAX_CONNECTIONS; i++)
+        if (is_target(&connections[i], device, component)) {
+            queue(&connections[i], LOCALHOST, c->component, r.id, action, data);
+            targets++;
+        }
+    if (!targets) return leave(E_SSAPI_SEND_REQ_FAILED);
+    if (!reply) return leave(E_SUCCESS);
+
+    struct timespec deadline;
+    clock_gettime(CLOCK_REALTIME, &deadline);
+    deadline.tv_sec += timeout / 1000;
+    deadline.tv_nsec += timeout % 1000 * 1000000L;
+    if (deadline.tv_nsec >= 1000000000L) { deadline.tv_sec++; deadline.tv_nsec -= 1000000000L; }
+    r.next = requests;
+    requests = &r;
+    while (!r.reply && (timeout == INDEFINITE_TIMEOUT ? pthread_cond_wait(&changed, &lock)
+                        : pthread_cond_timedwait(&changed, &lock, &deadline)) != ETIMEDOUT) ;
+    for (p = &requests; *p != &r; p = &(*p)->next) ;
+    *p = r.next;
+    if (!r.reply) return leave(E_SSAPI_RCV_TIMEOUT);
+    int n = (int)len16(r.reply);
+    uint32_t rc = n > *size - 1 ? E_SSAPI_RCV_BUFFER_TOO_SMALL : E_SUCCESS;
+    if (rc == E_SUCCESS) copy16(reply, r.reply, (size_t)n + 1);
+    *size = rc == E_SUCCESS ? n : n + 1;
+    free(r.reply);
+    return leave(rc);
+}
+
+uint32_t SS_RegisterGroupW(int handle, const wchar16 *group) { return edit(handle, GROUPS, group, NULL, 1); }
+uint32_t SS_UnRegisterGroupW(int handle, const wchar16 *group) { return edit(handle, GROUPS, group, NULL, 0); }
+uint32_t SS_Add_AliasW(int handle, const wchar16 *alias) { return edit(handle, ALIASES, alias, NULL, 1); }
+uint32_t SS_Remove_AliasW(int handle, const wchar16 *alias) { return edit(handle, ALIASES, alias, NULL, 0); }
+
+uint32_t SS_Add_ProxyW(int handle, const wchar16 *device, const wchar16 *component)
+{
+    return edit(handle, PROXIES, device, component, 1);
+}
+
+uint32_t SS_Remove_ProxyW(int handle, const wchar16 *device, const wchar16 *component)
+{
+    return edit(handle, PROXIES, device, component, 0);
 }
