@@ -1,7 +1,8 @@
 /* Stand-in for ssapi.dll, the native device-management client library that SS_ApiEx
  * (src/CSharp_Wrapper.cs) wraps. It is not that library: it routes messages between the
- * connections of this one process (events, actions and their replies) and logs to stderr.
- * No sockets, no server, no devices. Strings are UTF-16, as the wrapper marshals them. */
+ * connections of this one process (events, actions and their replies), copies files on this
+ * machine, which holds every device's files, takes every setting of a configuration file as
+ * given, and logs to stderr. No sockets, no server, no devices. Strings are UTF-16, as the wrapper marshals them. */
 #define _POSIX_C_SOURCE 200809L
 #include <errno.h>
 #include <pthread.h>
@@ -13,10 +14,15 @@
 #include <time.h>
 
 #define E_SUCCESS 0u
+#define E_ICCE_OPEN_INPUT_FAILED 0xC0E00001u
+#define E_ICCE_OPEN_OUTPUT_FAILED 0xC0E00004u
+#define E_ICCE_WRITE_OUTPUT_FAILED 0xC0E00005u
+#define E_SSAPI_OPERATION_FAILED 0xC0E10021u
 #define E_SSAPI_SEND_REQ_FAILED 0xC0E10023u
 #define E_SSAPI_RCV_TIMEOUT 0xC0E10025u
 #define E_SSAPI_RCV_BUFFER_TOO_SMALL 0xC0E10026u
 #define E_SSAPI_CONN_NOT_OPENED 0xC0E10027u
+#define E_SSAPI_OPEN_FILE_FAILED 0xC0E1002Au
 #define E_SSAPI_NO_MORE_CONNECTION_ALLOWED 0xC0E1002Cu
 #define E_SSAPI_MISSING_REQUIRED_PARM 0xC0E1002Eu
 #define E_SSAPI_INVALID_EVENT 0xC0E1002Fu
@@ -86,6 +92,26 @@ static size_t utf8_encode(char *out, const wchar16 *s)   /* returns the bytes; o
         n += k;
     }
     return n;
+}
+
+static wchar16 *utf16(const char *s, size_t size, int *length)   /* from UTF-8 */
+{
+    wchar16 *out = malloc((size + 1) * sizeof *out);
+    int n = 0;
+    for (size_t i = 0; i < size;) {
+        uint32_t c = (uint8_t)s[i++];
+        int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+        c &= 0x7Fu >> more;
+        for (; more > 0 && i < size; more--) c = c << 6 | ((uint8_t)s[i++] & 0x3F);
+        if (c >= 0x10000) {
+            out[n++] = (wchar16)(0xD800 + ((c - 0x10000) >> 10));
+            c = 0xDC00 + (c & 0x3FF);
+        }
+        out[n++] = (wchar16)c;
+    }
+    out[n] = 0;
+    *length = n;
+    return out;
 }
 
 static char *utf8(const wchar16 *s)
@@ -360,4 +386,76 @@ uint32_t SS_Add_ProxyW(int handle, const wchar16 *device, const wchar16 *compone
 uint32_t SS_Remove_ProxyW(int handle, const wchar16 *device, const wchar16 *component)
 {
     return edit(handle, PROXIES, device, component, 0);
+}
+
+/* MODE_APPEND, MODE_OVERWRITE or MODE_NO_OVERWRITE; priority -1: none given. */
+static uint32_t copy_file(int handle, const wchar16 *source, const wchar16 *destination,
+                          const wchar16 *device, uint8_t mode, int priority, uint8_t cost,
+                          int32_t time_to_live, const wchar16 *component)
+{
+    static const char *const MODE[] = {"ab", "wb", "wbx"};
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    if (mode > 2) return leave(E_SSAPI_INVALID_PARM);
+    char *from = utf8(source), *to = utf8(destination), chunk[8192];
+    FILE *in = fopen(from, "rb"), *out = in ? fopen(to, MODE[mode]) : NULL;
+    uint32_t rc = !in ? E_SSAPI_OPEN_FILE_FAILED : !out ? E_SSAPI_OPERATION_FAILED : E_SUCCESS;
+    for (size_t n; out && (n = fread(chunk, 1, sizeof chunk, in)) > 0;)
+        if (fwrite(chunk, 1, n, out) != n) rc = E_SSAPI_OPERATION_FAILED;
+    if (out && fclose(out)) rc = E_SSAPI_OPERATION_FAILED;
+    if (in) fclose(in);
+    free(from);
+    free(to);
+    log_line("ssapi: file copy %S to device %S component %S as %S cost %d", source, device, component,
+             destination, cost);
+    if (priority >= 0) log_line(" priority %d", priority);
+    log_line(" time to live %d rc 0x%x\n", time_to_live, rc);
+    return leave(rc);
+}
+
+uint32_t SS_FileCopyW(int handle, const wchar16 *source, const wchar16 *destination, const wchar16 *device,
+                      uint8_t mode, uint8_t cost, int32_t time_to_live, const wchar16 *component)
+{
+    return copy_file(handle, source, destination, device, mode, -1, cost, time_to_live, component);
+}
+
+uint32_t SS_FileCopyEX_W(int handle, const wchar16 *source, const wchar16 *destination,
+                         const wchar16 *device, uint8_t mode, uint8_t priority, uint8_t cost,
+                         int32_t time_to_live, const wchar16 *component)
+{
+    return copy_file(handle, source, destination, device, mode, priority, cost, time_to_live, component);
+}
+
+/* Takes every setting as given: the output file and the returned data hold the input's text.
+ * *returned is the runtime's malloc'ed copy of the caller's string, which it frees after the call. */
+uint32_t SS_DoConfigFromFileW(int handle, const wchar16 *input, const wchar16 *output,
+                              wchar16 **returned, int *returned_size, uint32_t timeout)
+{
+    (void)timeout;
+    struct connection *c = enter(handle);
+    if (!c) return leave(E_SSAPI_CONN_NOT_OPENED);
+    char *from = utf8(input), *to = utf8(output), *text = NULL;
+    FILE *in = fopen(from, "rb"), *out;
+    size_t n = 0, got;
+    uint32_t rc = E_ICCE_OPEN_INPUT_FAILED;
+    if (in) {
+        do {
+            text = realloc(text, n + 8192);
+            n += got = fread(text + n, 1, 8192, in);
+        } while (got);
+        fclose(in);
+        rc = E_ICCE_OPEN_OUTPUT_FAILED;
+        if ((out = fopen(to, "wb"))) {
+            size_t written = fwrite(text, 1, n, out);
+            rc = !fclose(out) && written == n ? E_SUCCESS : E_ICCE_WRITE_OUTPUT_FAILED;
+        }
+        if (rc == E_SUCCESS) {
+            free(*returned);
+            *returned = utf16(text, n, returned_size);
+        }
+        free(text);
+    }
+    free(from);
+    free(to);
+    return leave(rc);
 }
