@@ -2,7 +2,8 @@
  * (src/CSharp_Wrapper.cs) wraps. It is not that library: it routes messages between the
  * connections of this one process (events, actions and their replies), copies files on this
  * machine, which holds every device's files, takes every setting of a configuration file as
- * given, and logs to stderr. No sockets, no server, no devices. Strings are UTF-16, as the wrapper marshals them. */
+ * given, and logs to stderr. No sockets, no server, no devices. Strings are UTF-16, as the
+ * wrapper marshals them. */
 #define _POSIX_C_SOURCE 200809L
 #include <errno.h>
 #include <pthread.h>
