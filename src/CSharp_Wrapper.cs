@@ -418,7 +418,7 @@ namespace Intermec.DeviceManagement.SmartSystem
 				{
 					//This probably means we disconnected
 					m_Callback("", "", "", "Exception", "RC = " + RetCode.ToString(), this);
-					if (RetCode != SS_Errors.E_SSAPI_CONN_NOT_OPENED || RetCode == SS_Errors.E_SSAPI_RCV_TIMEOUT)
+					if (RetCode == SS_Errors.E_SSAPI_RCV_TIMEOUT)
 					{
 						//try to recover
 						RetCode = SS_Errors.E_SUCCESS;
@@ -580,12 +580,11 @@ namespace Intermec.DeviceManagement.SmartSystem
 		}
 
 		/// <summary>
-		/// key.Length is read first, so a null key throws here before any native call. The native
-		/// return code is discarded.
+		/// key.Length is read first, so a null key throws here before any native call.
 		/// </summary>
-		public void Init(Byte[] key)
+		public UInt32 Init(Byte[] key)
 		{
-			SS_Init(key, (Int32)key.Length);
+			return (SS_Init(key, (Int32)key.Length));
 		}
 
 		public UInt32 AddProxy(string sDestDevice, string sDestComponent)
