@@ -315,7 +315,7 @@ namespace Intermec.DeviceManagement.SmartSystem
 		}
 		public UInt32 Connect(UInt32 timeout)
 		{
-			UInt32 returnCode = (UInt32)0;
+			UInt32 returnCode = SS_Errors.E_SUCCESS;
 			//Convert SmartSystem structures to simple string arrays
 			{
 				// With null or empty assets, a null buffer and a count of 0 are passed.
@@ -452,13 +452,13 @@ namespace Intermec.DeviceManagement.SmartSystem
 		/// </summary>
 		public UInt32 DoAction(string sDestDevice, string sAction, string sActionXml, StringBuilder sbOutBuf)
 		{
-			int iReturnedDataSize = (int)sbOutBuf.Capacity;
+			int iReturnedDataSize = sbOutBuf.Capacity;
 			return (SS_DoActionW(m_handle, sDestDevice, sAction, sActionXml, sbOutBuf,
 				ref iReturnedDataSize, null, this.m_uiActionTimeout, null));
 		}
 		public UInt32 DoAction(string sDestDevice, string sAction, string sActionXml, StringBuilder sbOutBuf, string sDestComponent)
 		{
-			int iReturnedDataSize = (int)sbOutBuf.Capacity;
+			int iReturnedDataSize = sbOutBuf.Capacity;
 			return (SS_DoActionW(m_handle, sDestDevice, sAction, sActionXml, sbOutBuf,
 				ref iReturnedDataSize, null, this.m_uiActionTimeout, sDestComponent));
 		}
@@ -468,7 +468,7 @@ namespace Intermec.DeviceManagement.SmartSystem
 		/// </summary>
 		public UInt32 DoAction(string sDestDevice, string sAction, string sActionXml, string sDestComponent)
 		{
-			int iReturnedDataSize = (int)0;
+			int iReturnedDataSize = 0;
 			return (SS_DoActionW(m_handle, sDestDevice, sAction, sActionXml, null,
 				ref iReturnedDataSize, null, this.m_uiActionTimeout, sDestComponent));
 		}
@@ -584,7 +584,7 @@ namespace Intermec.DeviceManagement.SmartSystem
 		/// </summary>
 		public UInt32 Init(Byte[] key)
 		{
-			return (SS_Init(key, (Int32)key.Length));
+			return (SS_Init(key, key.Length));
 		}
 
 		public UInt32 AddProxy(string sDestDevice, string sDestComponent)
