@@ -429,8 +429,7 @@ namespace Intermec.DeviceManagement.SmartSystem
 
 		public UInt32 Disconnect()
 		{
-			UInt32 returnCode = SS_Errors.E_SUCCESS;
-			returnCode = SS_Disconnect(m_handle);
+			UInt32 returnCode = SS_Disconnect(m_handle);
 			m_handle = 0;
 			return (returnCode);
 		}
@@ -480,13 +479,11 @@ namespace Intermec.DeviceManagement.SmartSystem
 		public UInt32 LogEvent(int iSeverity, int iMessageNum, string sFunctionName,
 			int iLineNum, int iSystemRC, string[] optArgArray, string[] indArray)
 		{
-			UInt32 uiRet;
 			// The count is taken from optArgArray only. indArray is passed as given and is not
 			// checked against it.
 			int iOptArgArraySize =(optArgArray == null ) ? 0 : optArgArray.Length;
-			uiRet = SS_LogEventW(m_handle, iSeverity, iMessageNum, sFunctionName,
-				iLineNum, iOptArgArraySize, optArgArray, indArray, iSystemRC);
-			return(uiRet);
+			return (SS_LogEventW(m_handle, iSeverity, iMessageNum, sFunctionName,
+				iLineNum, iOptArgArraySize, optArgArray, indArray, iSystemRC));
 		}
 		/// <summary>
 		/// Passes no optional arguments.
