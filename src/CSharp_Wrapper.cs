@@ -271,7 +271,7 @@ namespace Intermec.DeviceManagement.SmartSystem
 		{
 			// The shift is done in 64 bits and then masked, so the cast to UInt32 drops no set
 			// flag.
-			set { this.m_uiConnectFlags |= (UInt32)((value << 16) & (Int64)SS_Connection_Flags.CONNECT_FLAG_DEBUG ); }
+			set { this.m_uiConnectFlags |= (UInt32)((value << (int)SS_Connection_Flags.CONNECT_FLAG_DEBUG_OFFSET) & (Int64)SS_Connection_Flags.CONNECT_FLAG_DEBUG ); }
 		}
 		/// <summary>
 		/// Only the low bit of the value counts. 1 sets CONNECT_FLAG_NON_ROUTABLE (0x2), and 2 sets
